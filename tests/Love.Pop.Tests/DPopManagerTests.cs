@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 
-using Love.Pop;
 using Xunit;
 
 namespace Love.Pop.Tests
