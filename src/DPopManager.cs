@@ -314,6 +314,7 @@ namespace Love.Pop
         public void Special()
         {
             this.SpecialProgress = this.SpecialProgress - 1.0f;
+            this.IsSpecial = false;
             SpecialItemList.Clear();
 
             var singleItemList = new List<DPopItem>();

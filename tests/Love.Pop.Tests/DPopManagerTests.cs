@@ -142,6 +142,8 @@ namespace Love.Pop.Tests
             manager.Action(At(manager, 0, 0));
             Assert.Equal(1.0f, manager.SpecialProgress);
             Assert.True(manager.IsSpecial);
+            manager.Special();
+            Assert.False(manager.IsSpecial);
 
             manager = Start(0, 0.99f, "001");
             manager.Action(At(manager, 0, 0));
