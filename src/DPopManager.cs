@@ -186,7 +186,7 @@ namespace Love.Pop
             this.SpecialProgress = this.GetSpecialProgress();
             // The power is offered only when there are at least two tiles left, because it needs a
             // neighbour to copy a colour from.
-            this.IsSpecial = (this.SpecialProgress >= 1.0f && ItemList.Count > 1 ? true : false);
+            this.IsSpecial = this.SpecialProgress >= 1.0f && ItemList.Count > 1;
         }
 
         /// <summary>
@@ -326,7 +326,7 @@ namespace Love.Pop
             }
 
             // Math.Min(1, …) limits this to at most one tile per use.
-            for (int i = 0; i < (Math.Min(1, singleItemList.Count)); i++)
+            for (int i = 0; i < Math.Min(1, singleItemList.Count); i++)
             {
                 int index = _Random.Next(0, singleItemList.Count);
                 var defaultItem = singleItemList[index];
@@ -441,7 +441,7 @@ namespace Love.Pop
         {
             // Charge grows with the square of the group size, count² × 5 / 1000. A group of 10
             // adds 0.5, so two groups of 10 or one group of about 14 fill the bar.
-            float progress = this.SpecialProgress + (float)(ClearedItemList.Count * (ClearedItemList.Count * 5)) / 1000f;
+            float progress = this.SpecialProgress + ClearedItemList.Count * (ClearedItemList.Count * 5) / 1000f;
             if (progress > 1.0f)
                 progress = 1.0f;
 
