@@ -329,16 +329,16 @@ namespace Love.Pop
             for (int i = 0; i < Math.Min(1, singleItemList.Count); i++)
             {
                 int index = _Random.Next(0, singleItemList.Count);
-                var defaultItem = singleItemList[index];
+                var singleItem = singleItemList[index];
 
-                var aroundList = _GetAround(defaultItem);
+                var aroundList = _GetAround(singleItem);
                 // A lone tile with no neighbours at all would make this empty and make the index
                 // call fail.
                 var changeColorItem = aroundList[_Random.Next(0, aroundList.Count)];
 
-                defaultItem.Color = changeColorItem.Color;
+                singleItem.Color = changeColorItem.Color;
 
-                SpecialItemList.Add(defaultItem);
+                SpecialItemList.Add(singleItem);
                 singleItemList.RemoveAt(index);
             }
         }
@@ -555,13 +555,13 @@ namespace Love.Pop
             {
                 for (int x = minX; x <= maxX; x++)
                 {
-                    DPopItem defaultItem = ItemList.Find(s => s.X == x && s.Y == y);
+                    DPopItem cellItem = ItemList.Find(s => s.X == x && s.Y == y);
 
-                    if (defaultItem == null)
+                    if (cellItem == null)
                         continue;
 
-                    if (MoveDown(defaultItem))
-                        dPopItemList.Add(defaultItem);
+                    if (MoveDown(cellItem))
+                        dPopItemList.Add(cellItem);
                 }
             }
 
@@ -609,26 +609,26 @@ namespace Love.Pop
 
             for (int x = minX; x <= maxX; x++)
             {
-                DPopItem defaultItem = ItemList.Find(s => s.X == x && s.Y == startY);
+                DPopItem bottomItem = ItemList.Find(s => s.X == x && s.Y == startY);
 
-                if (defaultItem == null)
+                if (bottomItem == null)
                     continue;
 
-                if (MoveLeft(defaultItem))
+                if (MoveLeft(bottomItem))
                 {
-                    dPopItemList.Add(defaultItem);
+                    dPopItemList.Add(bottomItem);
 
                     // Tiles stacked above a shifted bottom tile follow it into the same column.
                     for (int y = startY + 1; y <= maxY; y++)
                     {
-                        DPopItem downItem = ItemList.Find(s => s.X == x && s.Y == y);
+                        DPopItem upperItem = ItemList.Find(s => s.X == x && s.Y == y);
 
-                        if (downItem == null)
+                        if (upperItem == null)
                             continue;
 
-                        downItem.X = defaultItem.X;
+                        upperItem.X = bottomItem.X;
 
-                        dPopItemList.Add(downItem);
+                        dPopItemList.Add(upperItem);
                     }
                 }
             }
